@@ -1,0 +1,41 @@
+#!/usr/bin/env bash
+# Builds SPIEFolder, then runs it as the README starts it, one test a job, against a fresh stand-in store.
+cd "$(dirname "$0")/.." || exit 2
+repo=$PWD
+dotnet build src/SPIEFolder -nologo -v q || exit 1
+work=$(mktemp -d)
+trap 'rm -rf "$work"' EXIT
+cd "$work" || exit 2
+export SHAREPOINT_ROOT="$work/sharepoint"
+site=http://localhost/sites/dev
+lib="$SHAREPOINT_ROOT/localhost/sites/dev/Shared Documents"
+mkdir -p "$lib"
+
+spiefolder() { dotnet run --no-build --project "$repo/src/SPIEFolder" -- "$@"; }
+
+syntax_help() {
+    spiefolder | grep -qF 'SYNTAX: SPIEFolder.exe <WebURL> <ListName> <Directory> [<import|export>]'
+}
+
+import_tree_and_again() {
+    mkdir -p in/sub && echo one > in/a.txt && printf 'x\0y' > in/b && echo three > in/sub/c.txt
+    spiefolder $site "Shared Documents" in Import > /dev/null && diff -r in "$lib" || return 1
+    local out
+    out=$(spiefolder $site "Shared Documents" in Import)
+    [ "$(grep -c 'already exists' <<< "$out")" = 3 ] && grep -q 'c.txt already exists in /sites/dev/Shared Documents/sub' <<< "$out"
+}
+
+unknown_list_and_site() {
+    local before out
+    before=$(find "$SHAREPOINT_ROOT")
+    out=$(spiefolder $site Nope out) && grep -q 'Nope' <<< "$out" || return 1
+    out=$(spiefolder http://localhost/sites/nope "Shared Documents" out) && grep -q 'http://localhost/sites/nope' <<< "$out" || return 1
+    [ ! -e out ] && [ "$(find "$SHAREPOINT_ROOT")" = "$before" ]
+}
+
+passed=0 failed=0
+for test in syntax_help import_tree_and_again unknown_list_and_site; do
+    if $test; then passed=$((passed + 1)); echo "ok: $test"; else failed=$((failed + 1)); echo "FAILED: $test"; fi
+done
+echo "$passed passed, $failed failed"
+[ "$failed" = 0 ]
