@@ -33,8 +33,14 @@ unknown_list_and_site() {
     [ ! -e out ] && [ "$(find "$SHAREPOINT_ROOT")" = "$before" ]
 }
 
+export_tree() {
+    local docs="$SHAREPOINT_ROOT/localhost/sites/dev/Docs"
+    mkdir -p "$docs/sub" && echo one > "$docs/a.txt" && printf 'x\0y' > "$docs/b" && echo three > "$docs/sub/c.txt"
+    spiefolder $site Docs exported > /dev/null && diff -r "$docs" exported/Docs
+}
+
 passed=0 failed=0
-for test in syntax_help import_tree_and_again unknown_list_and_site; do
+for test in syntax_help import_tree_and_again export_tree unknown_list_and_site; do
     if $test; then passed=$((passed + 1)); echo "ok: $test"; else failed=$((failed + 1)); echo "FAILED: $test"; fi
 done
 echo "$passed passed, $failed failed"

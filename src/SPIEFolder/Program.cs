@@ -88,7 +88,7 @@ namespace SPIEFolder
             // for each file in this folder
             foreach (SPFile file in folder.Files)
             {
-                string strName = strDir + "\\" + file.Name;
+                string strName = strDir + Path.DirectorySeparatorChar + file.Name;
                 Console.WriteLine("    Exporting file " + file.Name + " to " + strName);
 
                 // open the file in the file system
@@ -109,7 +109,7 @@ namespace SPIEFolder
         private static string CheckPathAndCreate(string strExportPath, SPFolder folder)
         {
             // e.g. > c:\exports\biteme
-            string strDir = strExportPath + @"\" + folder.Url.Replace(@"/", @"\");
+            string strDir = strExportPath + Path.DirectorySeparatorChar + folder.Url.Replace('/', Path.DirectorySeparatorChar);
             Directory.CreateDirectory(strDir);
             return strDir;
         }
