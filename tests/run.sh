@@ -11,6 +11,8 @@ site=http://localhost/sites/dev
 lib="$SHAREPOINT_ROOT/localhost/sites/dev/Shared Documents"
 mkdir -p "$lib"
 
+make_tree() { mkdir -p "$1/sub" && echo one > "$1/a.txt" && printf 'x\0y' > "$1/b" && echo three > "$1/sub/c.txt"; }
+
 spiefolder() { dotnet run --no-build --project "$repo/src/SPIEFolder" -- "$@"; }
 
 syntax_help() {
@@ -18,7 +20,7 @@ syntax_help() {
 }
 
 import_tree_and_again() {
-    mkdir -p in/sub && echo one > in/a.txt && printf 'x\0y' > in/b && echo three > in/sub/c.txt
+    make_tree in
     spiefolder $site "Shared Documents" in Import > /dev/null && diff -r in "$lib" || return 1
     local out
     out=$(spiefolder $site "Shared Documents" in Import)
@@ -35,7 +37,7 @@ unknown_list_and_site() {
 
 export_tree() {
     local docs="$SHAREPOINT_ROOT/localhost/sites/dev/Docs"
-    mkdir -p "$docs/sub" && echo one > "$docs/a.txt" && printf 'x\0y' > "$docs/b" && echo three > "$docs/sub/c.txt"
+    make_tree "$docs"
     spiefolder $site Docs exported > /dev/null && diff -r "$docs" exported/Docs
 }
 
