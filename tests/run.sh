@@ -4,7 +4,7 @@ cd "$(dirname "$0")/.." || exit 2
 repo=$PWD
 dotnet build src/SPIEFolder -nologo -v q || exit 1
 work=$(mktemp -d)
-trap 'rm -rf "$work"' EXIT
+trap 'chattr -i "$work/in/r.txt" 2> /dev/null; rm -rf "$work"' EXIT
 cd "$work" || exit 2
 export SHAREPOINT_ROOT="$work/sharepoint"
 site=http://localhost/sites/dev
@@ -21,10 +21,12 @@ syntax_help() {
 
 import_tree_and_again() {
     make_tree in
+    # a file the user may only read; root ignores the mode, so it is made immutable too
+    echo four > in/r.txt && chmod 444 in/r.txt && { [ "$(id -u)" != 0 ] || chattr +i in/r.txt; }
     spiefolder $site "Shared Documents" in Import > /dev/null && diff -r in "$lib" || return 1
     local out
     out=$(spiefolder $site "Shared Documents" in Import)
-    [ "$(grep -c 'already exists' <<< "$out")" = 3 ] && grep -q 'c.txt already exists in /sites/dev/Shared Documents/sub' <<< "$out"
+    [ "$(grep -c 'already exists' <<< "$out")" = 4 ] && grep -q 'c.txt already exists in /sites/dev/Shared Documents/sub' <<< "$out"
 }
 
 unknown_list_and_site() {

@@ -145,7 +145,7 @@ namespace SPIEFolder
                 try
                 {
                     byte[] buffer = new byte[fileInfo.Length];
-                    FileStream inFileStream = new FileStream(fileInfo.FullName, FileMode.Open);
+                    FileStream inFileStream = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read);
                     inFileStream.Read(buffer, 0, (int)fileInfo.Length);
                     inFileStream.Close();
                     Console.WriteLine("Adding document " + fileInfo.Name);
