@@ -136,7 +136,6 @@ namespace SPIEFolder
 
         private static void ImportFilesToFolder(SPFolder folder, string strImportPath)
         {
-            string strExclusions = string.Empty;
             string strInclusions = "*.*";
             Console.WriteLine("Adding files to " + folder.Url + " from " + strImportPath);
             DirectoryInfo dirInfo = new DirectoryInfo(strImportPath);
